@@ -20,7 +20,7 @@ public class UninstallTests : IDisposable {
     var th = Windows.Run(U);
     Windows.Answer("Deinstalacja — Doktor PC", DialogResult.Yes);
     Windows.Answer("Deinstalacja zakończona", DialogResult.OK);
-    th.Join();
+    Assert.True(th.Join(20000));
     Assert.Null(Registry.LocalMachine.OpenSubKey(Windows.Reg));
     Assert.False(File.Exists(lnk));
     Assert.True(app.HasExited);
@@ -30,7 +30,7 @@ public class UninstallTests : IDisposable {
   public void No_changes_nothing() {
     var th = Windows.Run(U);
     Windows.Answer("Deinstalacja — Doktor PC", DialogResult.No);
-    th.Join();
+    Assert.True(th.Join(20000));
     Assert.NotNull(Registry.LocalMachine.OpenSubKey(Windows.Reg));
     Assert.True(File.Exists(lnk));
   }

@@ -44,7 +44,7 @@ static class Windows {
   // A native process named "Selrato Doktor PC", the name both programs look for.
   public static Process FakeApp() {
     string exe = Path.Combine(Path.GetTempPath(), "Selrato Doktor PC");
-    if (!File.Exists(exe)) { File.Copy("/bin/sleep", exe); Process.Start("chmod", "+x \"" + exe + "\"").WaitForExit(); }
+    if (!File.Exists(exe)) File.Copy("/bin/sleep", exe); // keeps the execute bit
     return Process.Start(exe, "60");
   }
 }

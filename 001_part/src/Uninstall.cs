@@ -10,12 +10,15 @@ using Microsoft.Win32;
 /// </summary>
 static class Uninstall {
   static readonly string[] LNKS = { "Doktor PC.lnk", "Selrato Doktor PC.lnk" };
+  // Files the installer writes into its folder; only these are deleted.
+  static readonly string[] FILES = { "Selrato Doktor PC.exe", "ikona.ico", "opis_programu.txt", "odinstaluj.exe", "LibreHardwareMonitorLib.dll", "HidSharp.dll" };
   [STAThread]
   static void Main() {
+    bool quiet=Array.IndexOf(Environment.GetCommandLineArgs(),"/quiet")>0; // QuietUninstallString: no boxes
     try {
       string exe=Process.GetCurrentProcess().MainModule.FileName;
       string dir=Path.GetDirectoryName(exe);
-      if(MessageBox.Show("Czy na pewno odinstalować Doktor PC v 1.0.4.7?\n\nProgram i jego skróty zostaną usunięte.","Deinstalacja — Doktor PC",
+      if(!quiet && MessageBox.Show("Czy na pewno odinstalować Doktor PC v 1.0.4.7?\n\nProgram i jego skróty zostaną usunięte.","Deinstalacja — Doktor PC",
           MessageBoxButtons.YesNo,MessageBoxIcon.Question)!=DialogResult.Yes) return;
       foreach(var p in Process.GetProcessesByName("Selrato Doktor PC")){
         // Gives the app 2.5 s to close on its own before killing it; a process that already exited
@@ -34,18 +37,18 @@ static class Uninstall {
              if(File.Exists(s)) File.Delete(s); }catch{}
       }
       try{ Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\SelratoDoktorPC",false); }catch{}
+      if(!quiet) MessageBox.Show("Doktor PC został odinstalowany.\n\nUstawienia i licencja w folderze Dokumenty pozostają nienaruszone.",
+          "Deinstalacja zakończona",MessageBoxButtons.OK,MessageBoxIcon.Information);
       // Usunięcie plików po zakończeniu (cmd czeka chwilę, aż exe się zamknie)
       try {
         // This exe lives in dir and is locked while running, so cmd waits two seconds for it to
-        // exit before rmdir removes the whole folder.
-        var psi=new ProcessStartInfo("cmd.exe","/c timeout /t 2 >nul & rmdir /s /q \""+dir+"\"");
+        // exit before it deletes the installed files; rmdir then removes the folder only if it is left empty.
+        var psi=new ProcessStartInfo("cmd.exe","/c timeout /t 2 >nul & del /f /q \""+string.Join("\" \"",Array.ConvertAll(FILES,n=>Path.Combine(dir,n)))+"\" & rmdir \""+dir+"\"");
         psi.CreateNoWindow=true; psi.UseShellExecute=false; psi.WindowStyle=ProcessWindowStyle.Hidden;
         Process.Start(psi);
       } catch { }
-      MessageBox.Show("Doktor PC został odinstalowany.\n\nUstawienia i licencja w folderze Dokumenty pozostają nienaruszone.",
-          "Deinstalacja zakończona",MessageBoxButtons.OK,MessageBoxIcon.Information);
     } catch(Exception ex){
-      MessageBox.Show("Błąd deinstalacji: "+ex.Message,"Deinstalacja — Doktor PC",
+      if(quiet) Environment.ExitCode=1; else MessageBox.Show("Błąd deinstalacji: "+ex.Message,"Deinstalacja — Doktor PC",
           MessageBoxButtons.OK,MessageBoxIcon.Error);
     }
   }

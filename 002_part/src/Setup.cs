@@ -120,7 +120,7 @@ internal static class Setup {
                     rk.SetValue("DisplayName", AppName); rk.SetValue("DisplayVersion", "1.0.4.7");
                     rk.SetValue("Publisher", "Nordvale sp. z o.o."); rk.SetValue("DisplayIcon", exeTarget + ",0");
                     rk.SetValue("InstallLocation", dir); rk.SetValue("URLInfoAbout", "https://www.nordvale.example");
-                    rk.SetValue("UninstallString", uninstCmd); rk.SetValue("QuietUninstallString", uninstCmd);
+                    rk.SetValue("UninstallString", uninstCmd); rk.SetValue("QuietUninstallString", uninstCmd + " /quiet");
                     rk.SetValue("EstimatedSize", km, RegistryValueKind.DWord); rk.SetValue("NoModify", 1, RegistryValueKind.DWord); rk.SetValue("NoRepair", 1, RegistryValueKind.DWord);
                 }
                 St("", 100); done = true; status.ForeColor = Ok; btnInstall.Text = "Zakończ"; btnInstall.Enabled = true; btnCancel.Visible = false;

@@ -100,7 +100,7 @@ internal static class Setup {
                 string lnkName = "Doktor PC.lnk";
                 // usun stare skroty wszedzie (poprzednia wersja i nowa), by nie dublowac
                 Environment.SpecialFolder[] shellDirs = { Environment.SpecialFolder.DesktopDirectory, Environment.SpecialFolder.CommonDesktopDirectory, Environment.SpecialFolder.Programs, Environment.SpecialFolder.CommonPrograms };
-                foreach (Environment.SpecialFolder cs in shellDirs) { string base0 = Environment.GetFolderPath(cs); if (string.IsNullOrEmpty(base0)) continue; string[] names0 = { lnkName, "Selrato Doktor PC.lnk" }; foreach (string nm in names0) { string p0 = Path.Combine(base0, nm); if (File.Exists(p0)) { try { File.Delete(p0); } catch { } } } }
+                foreach (Environment.SpecialFolder sf in shellDirs) { string folder = Environment.GetFolderPath(sf); if (string.IsNullOrEmpty(folder)) continue; string[] names = { lnkName, "Selrato Doktor PC.lnk" }; foreach (string nm in names) { string oldLnk = Path.Combine(folder, nm); if (File.Exists(oldLnk)) { try { File.Delete(oldLnk); } catch { } } } }
                 if (cbStart.Checked) {
                     try {
                         string smLnk = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonPrograms), lnkName);
@@ -114,14 +114,14 @@ internal static class Setup {
                     } catch { }
                 }
                 St("", 78);
-                int km = 0; try { km = (int)(new FileInfo(exeTarget).Length / 1024); } catch { }
+                int sizeKb = 0; try { sizeKb = (int)(new FileInfo(exeTarget).Length / 1024); } catch { }
                 string uninstCmd = "\"" + un + "\""; // rejestracja wskazuje na odinstaluj.exe
                 using (RegistryKey rk = Registry.LocalMachine.CreateSubKey(Reg)) {
                     rk.SetValue("DisplayName", AppName); rk.SetValue("DisplayVersion", "1.0.4.7");
                     rk.SetValue("Publisher", "Nordvale sp. z o.o."); rk.SetValue("DisplayIcon", exeTarget + ",0");
                     rk.SetValue("InstallLocation", dir); rk.SetValue("URLInfoAbout", "https://www.nordvale.example");
                     rk.SetValue("UninstallString", uninstCmd); rk.SetValue("QuietUninstallString", uninstCmd + " /quiet");
-                    rk.SetValue("EstimatedSize", km, RegistryValueKind.DWord); rk.SetValue("NoModify", 1, RegistryValueKind.DWord); rk.SetValue("NoRepair", 1, RegistryValueKind.DWord);
+                    rk.SetValue("EstimatedSize", sizeKb, RegistryValueKind.DWord); rk.SetValue("NoModify", 1, RegistryValueKind.DWord); rk.SetValue("NoRepair", 1, RegistryValueKind.DWord);
                 }
                 St("", 100); done = true; status.ForeColor = Ok; btnInstall.Text = "Zakończ"; btnInstall.Enabled = true; btnCancel.Visible = false;
             } catch (Exception ex) { status.ForeColor = Red; St("Błąd instalacji: " + ex.Message, -1); btnInstall.Enabled = true; btnBrowse.Enabled = true; tbDir.Enabled = true; }
